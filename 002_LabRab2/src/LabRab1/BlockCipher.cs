@@ -23,7 +23,7 @@ namespace LabRab1
             {
                 // table[i] = i(i+1)/2 mod 256. For example, i = 5 gives 15, and i = 255 gives
                 // 32640 mod 256 = 128.
-                conversionTable[i] = ( byte ) ( ( ( long ) i * ( i + 1 ) >> 1 ) % 256 );
+                conversionTable[i] = ( byte ) ( ( i * ( i + 1 ) >> 1 ) % 256 );
             }
             Console.WriteLine ( "Conversion table initialized." );
         }
@@ -40,7 +40,7 @@ namespace LabRab1
         /// <summary>
         /// The first argument becomes the low 32 bits and the second the high 32 bits.
         /// </summary>
-        private UInt64 CombineOutput ( UInt32 r , UInt32 l ) => ( UInt64 ) l << 32 | r;
+        private UInt64 CombineOutput ( UInt32 low , UInt32 high ) => ( UInt64 ) high << 32 | low;
 
         public UInt64 Encrypt ( UInt64 input , UInt32 key )
         {
@@ -52,12 +52,9 @@ namespace LabRab1
 
             for ( var i = 0 ; i < ROUNDS_COUNT ; i++ )
             {
-                var f = F ( r , key );
-                var temp = r;
+                var newR = l ^ F ( r , key );
 
-                var newR = l ^ f;
-
-                l = temp;
+                l = r;
                 r = newR;
             }
 
@@ -74,13 +71,9 @@ namespace LabRab1
             {
                 // Decrypt runs the rounds in mirror order, applying F to l where Encrypt applies
                 // it to r.
-                var f = F ( l , key );
-
                 var temp = l;
 
-                var decryptedL = r ^ f;
-
-                l = decryptedL;
+                l = r ^ F ( l , key );
                 r = temp;
             }
 
