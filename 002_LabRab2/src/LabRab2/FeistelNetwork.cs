@@ -5,16 +5,16 @@ namespace LabRab2;
 
 internal class FeistelNetwork
 {
-    /// <summary>
-    /// ComputeHash requires a non-empty string; an empty one would make MultiplyString loop
-    /// forever, because doubling an empty string never grows it.
-    /// </summary>
     private const byte T_PLUS = 165;
     private const byte G_PLUS = 23;
     private const byte T_SHIFT = 3;
     private const byte G_SHIFT = 3;
     private const int TARGET_LENGTH = 128;
 
+    /// <summary>
+    /// ComputeHash requires a non-empty string; an empty one would make MultiplyString loop
+    /// forever, because doubling an empty string never grows it.
+    /// </summary>
     public int ComputeHash(string data)
     {
         if (String.IsNullOrEmpty(data))
@@ -39,9 +39,9 @@ internal class FeistelNetwork
 
         return res;
     }
-    private Exception InvalidArgument(string v)
+    private Exception InvalidArgument(string message)
     {
-        return new ArgumentException(v);
+        return new ArgumentException(message);
     }
 
     private string MultiplyString(string s)
@@ -90,7 +90,7 @@ internal class FeistelNetwork
     {
         // Each G value depends on the one before it, so they are filled in index order. The first
         // is 24 rotated by 3, which is 192.
-        if (index == 0) GArray[index] = CircularShiftLeft(T_SHIFT * 8, 3);
+        if (index == 0) GArray[index] = CircularShiftLeft(G_PLUS + 1, G_SHIFT);
         else GArray[index] = CircularShiftLeft((byte)(G_PLUS + GArray[index - 1]), G_SHIFT);
     }
 
@@ -105,7 +105,7 @@ internal class FeistelNetwork
             if (col == 0)
             {
                 l = (byte)(GArray[row] ^ CircularShiftLeft(msgBytes[0], T_SHIFT));
-                r = (byte)(0b10100100);
+                r = 0b10100100;
             }
             else
             {
