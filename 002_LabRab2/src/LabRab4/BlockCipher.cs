@@ -21,13 +21,9 @@ namespace LabRab4
             var s = new uint[2];
             // On a little-endian machine s[0] gets the low 32 bits and s[1] the high 32 bits.
             byte[] bytes = BitConverter.GetBytes(input);
-            byte[] firstHalf = new byte[4];
-            byte[] secondHalf = new byte[4];
-            Array.Copy(bytes, 0, firstHalf, 0, 4);
-            s[0] = BitConverter.ToUInt32(firstHalf, 0);
+            s[0] = BitConverter.ToUInt32(bytes, 0);
 
-            Array.Copy(bytes, 4, secondHalf, 0, 4);
-            s[1] = BitConverter.ToUInt32(secondHalf, 0);
+            s[1] = BitConverter.ToUInt32(bytes, 4);
 
             return s;
         }
@@ -35,9 +31,9 @@ namespace LabRab4
 
         public ulong Encrypt(ulong input, uint key)
         {
-            for (int i = 0; i < 0x100; i++)
+            for (int i = 0; i < 256; i++)
             {
-                conversionTable[i] = (byte)((i * (i + 1) >> 1) % 0x100);
+                conversionTable[i] = (byte)((i * (i + 1) >> 1) % 256);
             }
 
             var s = SplittingInput(input);
