@@ -31,6 +31,7 @@ namespace LabRab2
             var processedString = MultiplyString ( dataWithLength );
             Console.WriteLine ( $"String multiplied/truncated to {TARGET_LENGTH} chars: \"{processedString.Substring ( 0 , Math.Min ( 30 , processedString.Length ) )}...\"" );
 
+            Encoding.RegisterProvider ( CodePagesEncodingProvider.Instance );
             byte[] messageBytes;
             try
             {
